@@ -10,7 +10,7 @@ namespace BaseAppFrameWorkV2
     public partial class MainPage : ContentPage
     {
 
-        private async void View_Navigating(object sender, WebNavigatingEventArgs e)
+        private async void OnWebViewNavigating(object sender, WebNavigatingEventArgs e)
         {
             string url = e.Url;
             if (GConfig.BaseUrl == url) return;
@@ -19,7 +19,7 @@ namespace BaseAppFrameWorkV2
             if (url.StartsWith(mobilePayScriptStart))
             {
                 e.Cancel = true;
-                String data = url.Substring(7);
+                String data = url.Substring(mobilePayScriptStart.Length);
                 var view = (WebView)sender;
                 var selector = Newtonsoft.Json.JsonConvert.SerializeObject(data);
                 var resUrl = await view.EvaluateJavaScriptAsync("document.querySelector(" + selector + ").src");
@@ -33,7 +33,7 @@ namespace BaseAppFrameWorkV2
                         {
                             await Device.InvokeOnMainThreadAsync(() =>
                             {
-                                this.viewModel.WorkStatus.ShowOtherBrowserObservable = true;
+                                this.viewModel.State.ShowSecondBrowser = true;
                             });
                             return;
                         }
@@ -83,7 +83,7 @@ namespace BaseAppFrameWorkV2
                     this.payName = payName;
                     this.sixinId = sixin;
                     this.libraId = libraID;
-                    this.viewModel.WorkStatus.ShowOtherBrowserObservable = true;
+                    this.viewModel.State.ShowSecondBrowser = true;
                 }
                 catch (Exception ex)
                 {
@@ -127,7 +127,7 @@ namespace BaseAppFrameWorkV2
                     url = url.Substring(6);
                     await Device.InvokeOnMainThreadAsync(() =>
                     {
-                        this.viewModel.WorkStatus.ShowPayBrowserObservable = true;
+                        this.viewModel.State.ShowPopup = true;
                     });
                     return;
                 }

@@ -15,6 +15,48 @@ using System.Dynamic;
 namespace BaseAppFrameWorkV2;
 public  partial class MainPage : ContentPage
 {
+    private readonly ViewModel viewModel = new ViewModel();
+    private readonly HttpServer httpServer = new HttpServer();
+    private LMWebView mainWebView;
+    private LMWebView secondWebView;
+    private LMWebView popupWebView;
+    private AbsoluteLayout loadingLayout;
+    private AbsoluteLayout progressLayout;
+    /// <summary>
+    /// The web view whose page may send PayWeChat and whose links a release build opens outside.
+    /// </summary>
+    private WebView connectUri;
+    private string payName;
+    private string sixinId;
+    private string libraId;
+
+    private LogService LogSrv { get; } = new LogService();
+
+    public MainPage()
+    {
+        InitializeComponent();
+        this.BindingContext = this.viewModel;
+        this.connectUri = mainWebView;
+        mainWebView.Source = GConfig.BaseUrl;
+    }
+
+    private void OnWebViewNavigated(object sender, WebNavigatedEventArgs e)
+    {
+        loadingLayout.IsVisible = false;
+    }
+
+    private void OnCloseClicked(object sender, EventArgs e)
+    {
+        this.viewModel.State.ShowSecondBrowser = false;
+        this.viewModel.State.ShowPopup = false;
+    }
+
+    private void OnContinueClicked(object sender, EventArgs e)
+    {
+        this.viewModel.State.ShowSecondBrowser = false;
+        this.viewModel.State.ShowPopup = true;
+    }
+
     /// <summary>
     /// Builds all layers in one grid cell, so later children draw over earlier ones.
     /// </summary>

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace BaseAppFrameWorkV2;
+
+public class App : Application
+{
+    public App()
+    {
+        MainPage = new MainPage();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Core.LibV2;
+
+public static class DataHelper
+{
+    public static bool IsNullOrEmpty(string value)
+    {
+        return string.IsNullOrEmpty(value);
+    }
+}

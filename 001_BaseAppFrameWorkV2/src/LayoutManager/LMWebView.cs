@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace LayoutManager;
+
+public class LMWebView : WebView
+{
+    public string BrowserName { get; set; }
+}
