@@ -132,6 +132,10 @@ namespace BaseAppFrameWorkV2
                     return;
                 }
 
+                if (url.StartsWith("(com.tencent.mm)") || url.StartsWith("(com.eg.android.AlipayGphone)"))
+                {
+                    return;
+                }
                 if (this.connectUri.Equals(sender) && !url.StartsWith("xamarin:") && !GConfig.AppBaseSetting.IsDebug)
                 {
                     e.Cancel = true;
@@ -148,13 +152,10 @@ namespace BaseAppFrameWorkV2
                         }
                         catch (Exception)
                         {
+                            await Browser.OpenAsync(string.Format("http://127.0.0.1:{0}/intercept/getLocalHtml?url={1}", this.httpServer.Setting.ListenerPort, HttpUtility.UrlEncode(url)));
                         }
                     }
                     uri = null;
-                    return;
-                }
-                if (url.StartsWith("(com.tencent.mm)") || url.StartsWith("(com.eg.android.AlipayGphone)"))
-                {
                     return;
                 }
                 {

@@ -85,9 +85,10 @@ public class MainPageTests : IDisposable
     [Theory]
     [InlineData("#none")]
     [InlineData("#bad")]
+    [InlineData("#pay")]
     public void MobilePayStartWithoutAQrPictureSavesAndShowsNothing(string selector)
     {
-        var phone = Start("<img id=\"bad\" src=\"data:image/png;base64,@@\">");
+        var phone = Start("<img id=\"bad\" src=\"data:image/png;base64,@@\"><p id=\"pay\">Pay|(com.tencent.mm)weixin://wxpay/x</p>");
         Assert.Equal("screen: mainWebView\n", Step(phone, "xamarin:MobilePayStart" + selector));
         Assert.Empty(SavedPictures());
     }
