@@ -52,7 +52,7 @@ namespace BaseAppFrameWorkV2
             if (url.StartsWith(wechatPayScriptStart))
             {
                 e.Cancel = true;
-                if (!this.connectUri.Equals(sender)) return;
+                if (!this.connectWebView.Equals(sender)) return;
                 var json = url.Substring(wechatPayScriptStart.Length);
                 int dialog = 0;
                 Exception error = null;
@@ -103,11 +103,11 @@ namespace BaseAppFrameWorkV2
             }
             try
             {
-                string appStoreAppStart = "xamarin:OtherBrowser";
-                if (url.StartsWith(appStoreAppStart))
+                string otherBrowserScriptStart = "xamarin:OtherBrowser";
+                if (url.StartsWith(otherBrowserScriptStart))
                 {
                     e.Cancel = true;
-                    String data = url.Substring(appStoreAppStart.Length);
+                    String data = url.Substring(otherBrowserScriptStart.Length);
                     if (await Launcher.CanOpenAsync(new Uri(data)))
                     {
                         await Launcher.OpenAsync(new Uri(data));
@@ -136,7 +136,7 @@ namespace BaseAppFrameWorkV2
                 {
                     return;
                 }
-                if (this.connectUri.Equals(sender) && !url.StartsWith("xamarin:") && !GConfig.AppBaseSetting.IsDebug)
+                if (this.connectWebView.Equals(sender) && !url.StartsWith("xamarin:") && !GConfig.AppBaseSetting.IsDebug)
                 {
                     e.Cancel = true;
                     Uri uri = new Uri(url);

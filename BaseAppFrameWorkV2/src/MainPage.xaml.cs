@@ -25,7 +25,7 @@ public  partial class MainPage : ContentPage
     /// <summary>
     /// The web view whose page may send PayWeChat and whose links a release build opens outside.
     /// </summary>
-    private WebView connectUri;
+    private WebView connectWebView;
     private string payName;
     private string sixinId;
     private string libraId;
@@ -36,7 +36,7 @@ public  partial class MainPage : ContentPage
     {
         InitializeComponent();
         this.BindingContext = this.viewModel;
-        this.connectUri = mainWebView;
+        this.connectWebView = mainWebView;
         mainWebView.Source = GConfig.BaseUrl;
     }
 
